@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.OS;
-using Android.Util;
 using Rallania.Purchases.Models;
 using Rallania.Purchases.Platform.Models;
 using Rallania.Purchases.Service;
