@@ -12,6 +12,8 @@ using Xamarin.Forms.Xaml;
 
 using static ElnoRex.Common.ViewModels.DrawerItemViewModel;
 
+[assembly: XamlCompilation(XamlCompilationOptions.Compile)]
+
 namespace ElnoRex.Common
 {
     public partial class App : Application
@@ -65,7 +67,7 @@ namespace ElnoRex.Common
 
         #region Utility methods
 
-        public static void NavigateTo(ItemKind? itemKind)
+        public static void NavigateTo(ItemKind? itemKind = null)
         {
             // Marshals to the UI thread so this can be called from background work; assumes
             // Current is this App.

@@ -8,15 +8,16 @@ namespace ElnoRex.Common.Constants
     {
 		/// <summary>
 		/// Shared settings for every cloud call the app makes; the pool and client values must be
-		/// filled in before use.
+		/// filled in before use. Built on every read, so ELNOREX_API_ENDPOINT is read when the
+		/// service is created; without it the address below stays.
 		/// </summary>
-		public  static CloudConfiguration CloudConfiguration=new CloudConfiguration() {
+		public  static CloudConfiguration CloudConfiguration=>new CloudConfiguration() {
 			Tenant = "exampletenant",
 			Platform = "platform",
 			Environment = "live",
 			Stage = "prod",
 			Region = CloudRegion.USEast1,
-			ApiEndpoint = new Uri("https://api.vendor.example"),
+			ApiEndpoint = new Uri(System.Environment.GetEnvironmentVariable("ELNOREX_API_ENDPOINT") ?? "https://api.vendor.example"),
 			ApiVersion= "v1",
 			IdentityPoolId = "YOUR_IDENTITY_POOL_ID",
 			UserPoolId = "YOUR_USER_POOL_ID",

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Rallania.Forms.Net;
 
 namespace ElnoRex.Common.Models
 {

@@ -84,7 +84,9 @@ namespace ElnoRex.Common.ViewModels
         {
             Title = AppResources.BalancePageTitle;
             ElnoRexService service = (Application.Current as App).Service;
-            Coins = 0;
+            // The balance follows the service's user: a fresh fetch, a purchase or a logout.
+            Coins = service.CurrentUser == null ? 0 : service.CurrentUser.Coins;
+            MessagingCenter.Subscribe<ElnoRexService, UserModel>(this, "CurrentUser", (sender, user) => Coins = user == null ? 0 : user.Coins);
             RefreshVotesCommand = new Command(async (nothing) =>
             {
                 await RefreshVotesAsync();
@@ -129,6 +131,8 @@ namespace ElnoRex.Common.ViewModels
         private async Task LoadVotesAsync(object context, bool more, bool refresh)
         {
             ElnoRexService service = (Application.Current as App).Service;
+            // Votes spend coins, so the user is fetched again before the votes are shown.
+            await service.RefreshUserAsync();
             NextPageUri = await service.LoadVotesAsync(NextPageUri, VOTES_PER_PAGE);
         }
 
@@ -166,6 +170,8 @@ namespace ElnoRex.Common.ViewModels
         private async Task RefreshVotesAsync(object context, bool more, bool refresh)
         {
             ElnoRexService service = (Application.Current as App).Service;
+            // Votes spend coins, so the user is fetched again before the votes are shown.
+            await service.RefreshUserAsync();
             NextPageUri = await service.LoadVotesAsync(NextPageUri, VOTES_PER_PAGE);
         }
 

@@ -215,7 +215,7 @@ namespace ElnoRex.Common.ViewModels
 			UpdateBalanceInfo();
 			// Keeps the vote balance state current when the service publishes updated user
 			// details.
-			MessagingCenter.Subscribe<ElnoRexService, EventUserDetailsModel>(this, EventUserDetailsModel.CurrentEventUserDetailsModel, (sender, balance) => UpdateBalanceInfo());
+			MessagingCenter.Subscribe<ElnoRexService, EventUserDetailsModel>(this, "CurrentEventUserDetailsModel", (sender, balance) => UpdateBalanceInfo());
 		}
 
 		public async Task RefreshPerformanceAsync()

@@ -56,9 +56,15 @@ namespace ElnoRex.Common.ViewModels
 		public async Task PurchaseProductAsync(Rallania.Purchases.Models.ProductModel productModel)
 		{
 			await LoadAsync ( async (o,d1,d2) => {
-				await PurchaseProductAsync (productModel);
+				await base.PurchaseProductAsync (productModel);
 				await LoadAvailableProductsAsync();
 			}, productModel);
+		}
+
+		protected override Task RegisterPurchaseAsync(Rallania.Purchases.Models.PurchaseModel purchase)
+		{
+			// The backend credits the coins before the base class consumes the purchase.
+			return ((App)App.Current).Service.RegisterPurchaseAsync(purchase);
 		}
 	}
 }

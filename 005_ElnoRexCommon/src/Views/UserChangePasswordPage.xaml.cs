@@ -46,6 +46,11 @@ namespace ElnoRex.Common.Views
 
         private async void LoadFinished(object sender, LoadFinishedEventArgs args)
         {
+            // The password has been changed, so the form is done.
+            if (args.Context == this.ViewModel.ChangePasswordCommand)
+            {
+                await this.Navigation.PopAsync();
+            }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using Rallania.Forms.ViewModels;
 using Rallania.Forms.Views;
+using ElnoRex.Common.Resx;
 using ElnoRex.Common.ViewModels;
 using Xamarin.Forms;
 
@@ -42,10 +43,10 @@ namespace ElnoRex.Common.Views
 
         async void LoadFinished(object sender, LoadFinishedEventArgs args)
         {
-            // Navigate to login page
-            var device = DependencyManager.Resolve<Rallania.Forms.Services.IDevice>();
-            await device.LocalNotificationService.Notify("ResetPassword", ResourceManager.GetString("ForgotPasswordCompleteMessageContent", AppConstants.ApplicationSupportedCultures));
-            // The page is popped only after the notification call completes.
+            // Navigate to login page, which then offers the reset form for the code just sent
+            await DisplayAlert(AppResources.UserForgotPasswordPageTitle, AppResources.ForgotPasswordCompleteMessageContent, AppResources.OK);
+            // The page is popped only after the alert is dismissed.
+            ViewModel.PasswordResetRequired = true;
             await Navigation.PopAsync().ConfigureAwait(false);
         }
 

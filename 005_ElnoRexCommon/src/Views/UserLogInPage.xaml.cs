@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
 using Rallania.Forms.Constraints;
 using Rallania.Forms.ViewModels;
 using Rallania.Forms.Views;
@@ -65,18 +66,36 @@ namespace ElnoRex.Common.Views
         #region Callbacks
 
         [SuppressMessage("Microsoft.Design", "CA1062:ValidateArgumentsOfPublicMethods", Justification = "Relying on the platform to ensure correct values are passed.")]
-        public void ForgotPasswordClicked(object sender, EventArgs args)
+        public async void ForgotPasswordClicked(object sender, EventArgs args)
         {
+            await PushOnceAsync(() => new UserForgotPasswordPage(ViewModel));
         }
 
         [SuppressMessage("Microsoft.Design", "CA1062:ValidateArgumentsOfPublicMethods", Justification = "Relying on the platform to ensure correct values are passed.")]
-        public void RequestResetPasswordClicked(object sender, EventArgs args)
+        public async void RequestResetPasswordClicked(object sender, EventArgs args)
         {
+            await PushOnceAsync(() => new UserRequestPasswordResetPage(ViewModel));
         }
 
         #endregion
 
         #region Methods
+
+        /// <summary>
+        /// Both reset pages share this page's view model; a second tap while one is being pushed
+        /// is ignored.
+        /// </summary>
+        private async Task PushOnceAsync(Func<Page> createPage)
+        {
+            if (_isNavigating)
+            {
+                return;
+            }
+
+            _isNavigating = true;
+            await Navigation.PushAsync(createPage());
+            _isNavigating = false;
+        }
 
         protected override void OnDisappearing()
         {

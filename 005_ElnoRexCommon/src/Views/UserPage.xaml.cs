@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Rallania.Forms.ViewModels;
 using Rallania.Forms.Views;
 using ElnoRex.Common.Resx;
@@ -31,9 +32,24 @@ namespace ElnoRex.Common.Views
 		public async void PasswordFocused(object sender, EventArgs args) 
 			=> await ScrollToEntry((VisualElement)sender);
 		public async void LogInClicked(object sender, EventArgs args) 
-			=> await ViewModel.LogInCommand.ExecuteAsync();
+			=> await PushOnceAsync(() => new UserLogInPage(ViewModel));
 		public async void SignUpClicked(object sender, EventArgs args) 
-			=> await ViewModel.SignUpCommand.ExecuteAsync();
+			=> await PushOnceAsync(() => new UserSignUpPage(ViewModel));
+		public async void ChangePasswordClicked(object sender, EventArgs args) 
+			=> await PushOnceAsync(() => new UserChangePasswordPage(ViewModel));
+
+		/// <summary>
+		/// The form pages share this page's view model; a second tap while one is being pushed is
+		/// ignored.
+		/// </summary>
+		async Task PushOnceAsync(Func<Page> createPage)
+		{
+			if (_isNavigating)
+				return;
+			_isNavigating = true;
+			await Navigation.PushAsync(createPage());
+			_isNavigating = false;
+		}
 		public async void LogOutClicked(object sender, EventArgs args)
 		{
 			// Handle logout confirmation in code behind for internationalisation purposes

@@ -52,6 +52,9 @@ namespace ElnoRex.Common.Views
 
         private async void LoadFinished(object sender, LoadFinishedEventArgs args)
         {
+            // Only a completed reset goes back; resending the code from the e-mail field stays.
+            if (args.Context == ViewModel.ConfirmResetPasswordCommand)
+                await Navigation.PopAsync();
         }
 
         private async void LoadFailed(object sender, LoadFailedEventArgs args)

@@ -61,6 +61,17 @@ namespace ElnoRex.Common.Views
             ViewModel.LoadFailed -= LoadFailed;
         }
 
+        private async void LoadFinished (object sender, LoadFinishedEventArgs args)
+        {
+            // The first step leaves MustConfirmSignUp set and shows the code form; the page closes
+            // once the account is confirmed. The profile save nested in that load finishes too, so
+            // _isNavigating keeps the page from being popped twice.
+            if (!ViewModel.MustConfirmSignUp && !_isNavigating) {
+                _isNavigating = true;
+                await Navigation.PopAsync ();
+            }
+        }
+
         private async void LoadFailed (object sender, LoadFailedEventArgs args)
         {
             await App.HandleException (this, args.Failure);
