@@ -1,0 +1,9 @@
+namespace Rallania.Cloud.Auth
+{
+	public enum UserStatus
+	{
+		Unknown,
+		Unconfirmed,
+		Confirmed,
+	}
+}

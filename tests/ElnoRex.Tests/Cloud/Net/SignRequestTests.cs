@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Amazon;
+using Android.App;
+using Rallania.Cloud.Auth;
+using Rallania.Cloud.Auth.Providers.RallaniaCloud;
+using Rallania.Cloud.Auth.Signing;
+using Rallania.Cloud.Core;
+using Rallania.Cloud.Net;
+using Xunit;
+
+namespace ElnoRex.Tests.Cloud.Net
+{
+    /// <summary>
+    /// AuthenticationService.SignRequestAsync on SharedPreferencesCredentialStore and the Cognito
+    /// stand-ins, on fresh data folders; settings and standard error are process-wide, hence the
+    /// collection that runs one test at a time.
+    /// </summary>
+    [Collection("running app")]
+    public sealed class SignRequestTests : IDisposable
+    {
+        const string Password = "Secret123";
+        const string UserPoolId = "YOUR_USER_POOL_ID";
+
+        readonly string _data = Path.Combine(Path.GetTempPath(), "netcore-sign-" + Guid.NewGuid().ToString("N"));
+        readonly TextWriter _error = Console.Error;
+        readonly StringBuilder _errorText = new StringBuilder();
+        readonly ICredentialStore _store;
+        readonly AuthenticationService _service;
+
+        public SignRequestTests()
+        {
+            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(_data, "android"));
+            Environment.SetEnvironmentVariable("COGNITO_DATA_DIR", Path.Combine(_data, "cognito"));
+            Console.SetError(TextWriter.Synchronized(new StringWriter(_errorText)));
+            _store = new SharedPreferencesCredentialStore(Application.Context, "authCache");
+            _service = NewService();
+        }
+
+        public void Dispose()
+        {
+            Console.SetError(_error);
+            if (Directory.Exists(_data))
+            {
+                Directory.Delete(_data, true);
+            }
+        }
+
+        AuthenticationService NewService()
+        {
+            return new AuthenticationService(new CloudConfiguration
+            {
+                Region = CloudRegion.USEast1,
+                IdentityPoolId = "YOUR_IDENTITY_POOL_ID",
+                UserPoolId = UserPoolId,
+                UserPoolClientId = "YOUR_USER_POOL_CLIENT_ID",
+                UserPoolClientSecret = "YOUR_USER_POOL_CLIENT_SECRET",
+                DeviceOS = "android",
+            }, _store);
+        }
+
+        async Task<RallaniaCloudUserSession> LogInAsync()
+        {
+            var email = "user" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com";
+            await _service.SignUpAsync(email, Password);
+            await _service.ConfirmSignupAsync(Regex.Match(_errorText.ToString(), "signup code for " + Regex.Escape(email) + @": (\d{6})").Groups[1].Value);
+            await _service.LoginAsync(email, Password);
+            string username;
+            RallaniaCloudUserSession session;
+            Assert.True(_store.RetrieveUserSession(UserPoolId, out username, out session));
+            return session;
+        }
+
+        static CloudHttpClientEmptyRequest Request(RequestSigningType signingType)
+        {
+            return new CloudHttpClientEmptyRequest { HttpMethod = HttpMethod.Get, RequestUri = new Uri("http://127.0.0.1:5000/v1/users/me?limit=5"), SigningType = signingType };
+        }
+
+        string DeviceHeader()
+        {
+            string deviceId;
+            Assert.True(_store.RetrieveCurrentDeviceId(out deviceId));
+            return "os=android; id=" + deviceId;
+        }
+
+        [Fact]
+        public async Task None_AddsOnlyTheDeviceHeader_TheSameForTheNextServiceOnTheStore()
+        {
+            var first = Request(RequestSigningType.None);
+            var second = Request(RequestSigningType.None);
+
+            await _service.SignRequestAsync(first);
+            await NewService().SignRequestAsync(second);
+
+            Assert.Equal(new[] { "Rallania-Cloud-Device" }, first.Headers.Keys);
+            Assert.Equal(DeviceHeader(), first.Headers["Rallania-Cloud-Device"]);
+            Assert.Equal(first.Headers["Rallania-Cloud-Device"], second.Headers["Rallania-Cloud-Device"]);
+        }
+
+        [Fact]
+        public async Task RallaniaCloudProvider_SendsTheRawIdTokenAsAuthorization()
+        {
+            var session = await LogInAsync();
+            var request = Request(RequestSigningType.RallaniaCloudProvider);
+
+            await _service.SignRequestAsync(request);
+
+            Assert.Equal(new[] { "Authorization", "Rallania-Cloud-Device" }, request.Headers.Keys.OrderBy(key => key));
+            Assert.Equal(session.IdToken, request.Headers["Authorization"]);
+        }
+
+        [Fact]
+        public async Task Federated_ForAGuest_SignsTheDeviceAndSecurityTokenHeadersWithoutAUserToken()
+        {
+            var request = Request(RequestSigningType.Federated);
+
+            await _service.SignRequestAsync(request);
+
+            Assert.Equal(DeviceHeader(), request.Headers["Rallania-Cloud-Device"]);
+            Assert.False(request.Headers.ContainsKey("Rallania-Cloud-Token"));
+            Assert.NotEmpty(request.Headers["x-amz-security-token"]);
+            Assert.Matches(@"^AWS4-HMAC-SHA256 Credential=ASIA\w+/\d{8}/us-east-1/execute-api/aws4_request, SignedHeaders=host;rallania-cloud-device;x-amz-date;x-amz-security-token, Signature=[0-9a-f]{64}$",
+                request.Headers["Authorization"]);
+        }
+
+        [Fact]
+        public async Task Federated_ForAUser_SignsItsIdTokenWithTheUsersFederatedKeys()
+        {
+            var session = await LogInAsync();
+            var request = Request(RequestSigningType.Federated);
+
+            await _service.SignRequestAsync(request);
+
+            var keys = await (await _service.GetUserSessionCredentialsAsync()).GetCredentialsAsync();
+            Assert.Equal(session.IdToken, request.Headers["Rallania-Cloud-Token"]);
+            Assert.Equal(keys.Token, request.Headers["x-amz-security-token"]);
+            var expected = Request(RequestSigningType.Federated);
+            foreach (var header in request.Headers.Where(header => header.Key != "Authorization"))
+            {
+                expected.Headers.Add(header.Key, header.Value);
+            }
+            new AWS4Signer().Sign(expected, new CloudClientConfig(RegionEndpoint.USEast1), null, keys.AccessKey, keys.SecretKey);
+            Assert.Contains("SignedHeaders=host;rallania-cloud-device;rallania-cloud-token;x-amz-date;x-amz-security-token,", request.Headers["Authorization"]);
+            Assert.Equal(expected.Headers["Authorization"], request.Headers["Authorization"]);
+        }
+    }
+}
