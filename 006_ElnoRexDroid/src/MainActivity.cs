@@ -8,10 +8,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Runtime;
-using Android.Views;
-using Android.Widget;
 using Android.OS;
-using Plugin.CurrentActivity;
 
 using ElnoRex.Platform.Service;
 using ElnoRex.Common;
@@ -52,7 +49,7 @@ namespace ElnoRex.Droid
             var store = new Rallania.Cloud.Auth.SharedPreferencesCredentialStore(context, "authCache");
 
             DependencyService.Register<IDevice, OBNOLIADevice>();
-            DependencyService.Register<IProductsService, OBNOLIAProductsService>();
+            DependencyService.Register<IProductsService, Rallania.Purchases.Platform.Service.ProductsService>();
 
 			// Get returns the shared instance by default, so the key set on it reaches later
 			// callers.
