@@ -53,7 +53,7 @@ namespace ElnoRex.Common.ViewModels
 			});
 		}
 
-		public async Task PurchaseProductAsync(Rallania.Purchases.Models.ProductModel productModel)
+		public new async Task PurchaseProductAsync(Rallania.Purchases.Models.ProductModel productModel)
 		{
 			await LoadAsync ( async (o,d1,d2) => {
 				await base.PurchaseProductAsync (productModel);

@@ -64,8 +64,8 @@ namespace ElnoRex.Common.Views
         private async void LoadFinished (object sender, LoadFinishedEventArgs args)
         {
             // The first step leaves MustConfirmSignUp set and shows the code form; the page closes
-            // once the account is confirmed. The profile save nested in that load finishes too, so
-            // _isNavigating keeps the page from being popped twice.
+            // once the account is confirmed. The profile save runs as a load nested in the sign-up
+            // or confirmation load, so _isNavigating keeps the page from being popped twice.
             if (!ViewModel.MustConfirmSignUp && !_isNavigating) {
                 _isNavigating = true;
                 await Navigation.PopAsync ();
