@@ -10,7 +10,7 @@ using Plugin.InAppBilling.Abstractions;
 
 namespace Plugin.InAppBilling
 {
-    public class InAppBillingImplementation
+    public partial class InAppBillingImplementation
     {
         private readonly List<InAppBillingProduct> catalog;
         private readonly List<InAppBillingPurchase> owned = new List<InAppBillingPurchase>();

@@ -1,0 +1,20 @@
+// Stands in for Android.App.ActivityAttribute: the manifest entry of an activity.
+using System;
+using Android.Content.PM;
+
+namespace Android.App
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ActivityAttribute : Attribute
+	{
+		public bool MainLauncher { get; set; }
+
+		public ScreenOrientation ScreenOrientation { get; set; }
+
+		public ConfigChanges ConfigurationChanges { get; set; }
+
+		public bool AlwaysRetainTaskState { get; set; }
+
+		public LaunchMode LaunchMode { get; set; }
+	}
+}
