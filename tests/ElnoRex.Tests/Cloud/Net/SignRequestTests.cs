@@ -17,58 +17,23 @@ using Xunit;
 namespace ElnoRex.Tests.Cloud.Net
 {
     /// <summary>
-    /// AuthenticationService.SignRequestAsync on SharedPreferencesCredentialStore and the Cognito
-    /// stand-ins, on fresh data folders; settings and standard error are process-wide, hence the
-    /// collection that runs one test at a time.
+    /// AuthenticationService.SignRequestAsync on the credential store and the Cognito stand-ins.
     /// </summary>
     [Collection("running app")]
-    public sealed class SignRequestTests : IDisposable
+    public sealed class SignRequestTests : CognitoSandbox
     {
-        const string Password = "Secret123";
-        const string UserPoolId = "YOUR_USER_POOL_ID";
-
-        readonly string _data = Path.Combine(Path.GetTempPath(), "netcore-sign-" + Guid.NewGuid().ToString("N"));
-        readonly TextWriter _error = Console.Error;
-        readonly StringBuilder _errorText = new StringBuilder();
-        readonly ICredentialStore _store;
         readonly AuthenticationService _service;
 
         public SignRequestTests()
         {
-            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(_data, "android"));
-            Environment.SetEnvironmentVariable("COGNITO_DATA_DIR", Path.Combine(_data, "cognito"));
-            Console.SetError(TextWriter.Synchronized(new StringWriter(_errorText)));
-            _store = new SharedPreferencesCredentialStore(Application.Context, "authCache");
             _service = NewService();
-        }
-
-        public void Dispose()
-        {
-            Console.SetError(_error);
-            if (Directory.Exists(_data))
-            {
-                Directory.Delete(_data, true);
-            }
-        }
-
-        AuthenticationService NewService()
-        {
-            return new AuthenticationService(new CloudConfiguration
-            {
-                Region = CloudRegion.USEast1,
-                IdentityPoolId = "YOUR_IDENTITY_POOL_ID",
-                UserPoolId = UserPoolId,
-                UserPoolClientId = "YOUR_USER_POOL_CLIENT_ID",
-                UserPoolClientSecret = "YOUR_USER_POOL_CLIENT_SECRET",
-                DeviceOS = "android",
-            }, _store);
         }
 
         async Task<RallaniaCloudUserSession> LogInAsync()
         {
-            var email = "user" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com";
+            var email = NewEmail();
             await _service.SignUpAsync(email, Password);
-            await _service.ConfirmSignupAsync(Regex.Match(_errorText.ToString(), "signup code for " + Regex.Escape(email) + @": (\d{6})").Groups[1].Value);
+            await _service.ConfirmSignupAsync(Code("signup", email));
             await _service.LoginAsync(email, Password);
             string username;
             RallaniaCloudUserSession session;
