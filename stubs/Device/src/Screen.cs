@@ -89,7 +89,7 @@ namespace Handset
 					return;
 				case Button button:
 					into.Add(Mark(button.Text, button.IsEnabled));
-					Targets.Add((button.Text, button.IsEnabled, button.SendClicked));
+					Targets.Add((button.Text ?? "", button.IsEnabled, button.SendClicked));
 					return;
 				case ActivityIndicator indicator:
 					if (indicator.IsRunning)
