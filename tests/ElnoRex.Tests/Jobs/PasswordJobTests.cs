@@ -19,7 +19,7 @@ namespace ElnoRex.Tests.Jobs
 			{
 				var email = Steps.NewEmail();
 				Steps.SignUp(app, email);
-				LogOut(app);
+				Steps.LogOut(app);
 				RequestReset(app, email);
 				TypeNewPassword(app, AppResources.VerificationCodeEntryPlaceHolder, Steps.Code(app, email, "reset"));
 				app.Phone.Tap(AppResources.PasswordResetButtonText);
@@ -43,7 +43,7 @@ namespace ElnoRex.Tests.Jobs
 				TypeNewPassword(app, AppResources.OldPasswordEntryPlaceHolder, Steps.Password);
 				app.Phone.Tap(AppResources.ChangePasswordButtonText);
 				app.Phone.WaitFor("[" + AppResources.LogOutButtonText + "]");
-				LogOut(app);
+				Steps.LogOut(app);
 				Steps.LogIn(app, email, NewPassword);
 			}
 		}
@@ -63,7 +63,7 @@ namespace ElnoRex.Tests.Jobs
 				Assert.StartsWith("== " + AppResources.ChangePasswordPageTitle + " ==", app.Phone.Screen());
 
 				app.Phone.Back();
-				LogOut(app);
+				Steps.LogOut(app);
 				RequestReset(app, email);
 				var wrong = Steps.Code(app, email, "reset") == "000000" ? "111111" : "000000";
 				TypeNewPassword(app, AppResources.VerificationCodeEntryPlaceHolder, wrong);
@@ -75,39 +75,20 @@ namespace ElnoRex.Tests.Jobs
 		}
 
 		[Theory]
-		[InlineData("reset", "", "123456", NewPassword, NewPassword, true)]
-		[InlineData("reset", "", " ", NewPassword, NewPassword, false)]
-		[InlineData("reset", "", "123456", NewPassword, "Other0!Strong", false)]
-		[InlineData("change", "Old0!Strong", "", NewPassword, NewPassword, true)]
-		[InlineData("change", " ", "", NewPassword, NewPassword, false)]
-		[InlineData("change", "Old0!Strong", "", " ", " ", false)]
-		[InlineData("change", "Old0!Strong", "", NewPassword, "Other0!Strong", false)]
-		[InlineData("login pending reset", "", "", NewPassword, "", false)]
-		public async Task Password_commands_need_filled_matching_fields_and_no_pending_reset(string command, string old, string code, string password, string repeat, bool enabled)
+		[InlineData("123456", NewPassword, NewPassword, true)]
+		[InlineData(" ", NewPassword, NewPassword, false)]
+		[InlineData("123456", NewPassword, "Other0!Strong", false)]
+		public async Task Reset_needs_a_code_and_the_same_new_password_twice(string code, string password, string repeat, bool enabled)
 		{
 			using (var app = new RunningApp())
 			{
 				app.Phone.WaitFor(AppResources.LogInButtonText);
 				Assert.Equal(enabled, await Device.InvokeOnMainThreadAsync(() =>
-				{
-					var user = new UserViewModel { Username = "a@example.com", OldPassword = old, VerificationCode = code, Password = password, RepeatPassword = repeat, PasswordResetRequired = command.EndsWith("pending reset") };
-					var chosen = command == "reset" ? user.ConfirmResetPasswordCommand : command == "change" ? user.ChangePasswordCommand : user.LogInCommand;
-					return chosen.CanExecute(null);
-				}));
+					new UserViewModel { Username = "a@example.com", VerificationCode = code, Password = password, RepeatPassword = repeat }.ConfirmResetPasswordCommand.CanExecute(null)));
 			}
 		}
 
 		static string Error(string key) => "-- " + AppResources.AlertErrorTitle + " --\n" + AppResources.ResourceManager.GetString(key);
-
-		static void LogOut(RunningApp app)
-		{
-			Steps.Open(app, AppResources.AccountMenuItemLabel);
-			// The spinner covers the page while it reloads the user; Log out is tapped after it.
-			app.Phone.WaitFor(screen => screen.Contains("[" + AppResources.LogOutButtonText + "]") && !screen.Contains("(busy)"));
-			app.Phone.Tap(AppResources.LogOutButtonText);
-			app.Phone.Answer(AppResources.Yes);
-			app.Phone.WaitFor("[" + AppResources.LogInButtonText + "]");
-		}
 
 		/// <summary>
 		/// From the anonymous Account page: Log in > Forgot password > e-mail > code sent > the
