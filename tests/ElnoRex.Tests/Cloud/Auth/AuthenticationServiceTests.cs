@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Android.App;
 using Newtonsoft.Json.Linq;
 using Rallania.Cloud.Auth;
 using Rallania.Cloud.Auth.Exceptions;
 using Rallania.Cloud.Auth.Providers.RallaniaCloud;
-using Rallania.Cloud.Core;
 using Xunit;
 
 namespace ElnoRex.Tests.Cloud.Auth

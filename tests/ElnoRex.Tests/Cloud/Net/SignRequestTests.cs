@@ -1,12 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Amazon;
-using Android.App;
 using Rallania.Cloud.Auth;
 using Rallania.Cloud.Auth.Providers.RallaniaCloud;
 using Rallania.Cloud.Auth.Signing;
