@@ -1,4 +1,4 @@
-// Stands in for the app's backend (ElnoRexEnvironment.ApiEndpoint): a small HTTP API under /v1, events from events.json, all user state in memory.
+// Stands in for the app's backend (ElnoRexEnvironment.ApiEndpoint): a small HTTP API under /v1, events from events.json, user state in state.json under ELNOREX_API_DATA_DIR.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -38,12 +38,24 @@ foreach (var e in seed.Events)
 }
 var events = seed.Events.ToDictionary(e => e.EventId);
 
+// Users, joins, tallies, votes and purchases are read at the start and written after each change, so a second start finds them.
 var gate = new object();
-var users = new Dictionary<string, User>();
-var joins = new Dictionary<(string, string), Join>();
-var tallies = new Dictionary<(string, string), int>();
-var votes = new List<Vote>();
-var purchases = new Dictionary<string, object>();
+var dataFolder = Environment.GetEnvironmentVariable("ELNOREX_API_DATA_DIR") ?? Path.Combine(".", ".data", "api");
+var statePath = Path.Combine(dataFolder, "state.json");
+var stateOptions = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
+var state = File.Exists(statePath) ? JsonSerializer.Deserialize<State>(File.ReadAllText(statePath), stateOptions) : new State();
+var users = state.Users;
+var joins = new Dictionary<(string, string), Join>(state.Joins);
+var tallies = new Dictionary<(string, string), int>(state.Tallies);
+var votes = state.Votes;
+var purchases = state.Purchases;
+
+void Save()
+{
+	Directory.CreateDirectory(dataFolder);
+	var saved = new State { Users = users, Joins = joins.ToList(), Tallies = tallies.ToList(), Votes = votes, Purchases = purchases };
+	File.WriteAllText(statePath, JsonSerializer.Serialize(saved, stateOptions));
+}
 
 // The caller is the token's sub: Rallania-Cloud-Token (Federated) or Authorization (RallaniaCloudProvider); claims are read, not verified.
 JsonElement? Claims(HttpContext c)
@@ -79,13 +91,17 @@ IResult Run(HttpContext c, string uid, Func<User, JsonElement, IResult> handle)
 	{
 		if (uid != "me" && uid != sub)
 			return Results.NotFound();
-		if (!users.TryGetValue(sub, out var user))
+		var known = users.TryGetValue(sub, out var user);
+		if (!known)
 		{
 			users[sub] = user = new User { UserId = sub, Email = Str(claims.Value, "email"), CreatedAt = DateTime.UtcNow };
 			user.Username = Str(claims.Value, "cognito:username") ?? user.Email;
 			user.UpdatedAt = user.CreatedAt;
 		}
-		return handle(user, claims.Value);
+		var result = handle(user, claims.Value);
+		if (!known || !HttpMethods.IsGet(c.Request.Method))
+			Save();
+		return result;
 	}
 }
 
@@ -310,6 +326,15 @@ class Seed
 	public Dictionary<string, int> Products { get; set; }
 	public List<Performer> Performers { get; set; }
 	public List<Event> Events { get; set; }
+}
+
+class State
+{
+	public Dictionary<string, User> Users { get; set; } = new Dictionary<string, User>();
+	public List<KeyValuePair<(string, string), Join>> Joins { get; set; } = new List<KeyValuePair<(string, string), Join>>();
+	public List<KeyValuePair<(string, string), int>> Tallies { get; set; } = new List<KeyValuePair<(string, string), int>>();
+	public List<Vote> Votes { get; set; } = new List<Vote>();
+	public Dictionary<string, object> Purchases { get; set; } = new Dictionary<string, object>();
 }
 
 class Performer

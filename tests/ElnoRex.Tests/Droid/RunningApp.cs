@@ -21,12 +21,13 @@ namespace ElnoRex.Tests.Droid
 	///   app.Phone.Type(placeholder, "text"); app.Phone.Return(placeholder);
 	///   app.Phone.Answer(AppResources.OK);          // alerts; Back(), Drawer(), Refresh()
 	///   app.Restart();                             // a second start on the same data
+	///   app.Restart(backend: true);                // the backend stand-in started again too
 	///   app.ErrorOutput                            // standard error since start (sign-in codes)
 	///
 	/// The backend stand-in (stubs/ElnoRexApi, built beside the tests) runs once per test run on a
-	/// free 127.0.0.1 port and keeps its state for the whole run, so each test signs up its own
-	/// users. Each RunningApp has fresh ANDROID_DATA_DIR and COGNITO_DATA_DIR folders, deleted on
-	/// Dispose. Phone (stubs/Device) documents the screen's text and the touches; every call waits
+	/// free 127.0.0.1 port with a fresh ELNOREX_API_DATA_DIR and keeps its state for the whole run,
+	/// so each test signs up its own users. Each RunningApp has fresh ANDROID_DATA_DIR and
+	/// COGNITO_DATA_DIR folders, deleted on Dispose. Phone (stubs/Device) documents the screen's text and the touches; every call waits
 	/// for the app's main thread, and WaitFor polls until the app's asynchronous work shows.
 	/// Tests that start the app share process-wide state: mark their class
 	/// [Collection(RunningApp.Collection)] so they run one after another.
@@ -36,6 +37,8 @@ namespace ElnoRex.Tests.Droid
 		public const string Collection = "running app";
 
 		static readonly Lazy<string> endpoint = new Lazy<string>(StartBackend);
+		static readonly DirectoryInfo backendData = Directory.CreateTempSubdirectory("elnorex-api-");
+		static Process backendProcess;
 		static readonly ErrorTee error = new ErrorTee(Console.Error);
 
 		readonly string data = Path.Combine(Path.GetTempPath(), "elnorex-" + Guid.NewGuid().ToString("N"));
@@ -55,11 +58,18 @@ namespace ElnoRex.Tests.Droid
 		public string ErrorOutput => error.Text;
 
 		/// <summary>
-		/// Ends the app and starts it again on the same data folders.
+		/// Ends the app and starts it again on the same data folders; with backend, the backend
+		/// stand-in is ended and started again on its data folder in between.
 		/// </summary>
-		public void Restart()
+		public void Restart(bool backend = false)
 		{
 			Phone.Dispose();
+			if (backend)
+			{
+				backendProcess.Kill();
+				backendProcess.WaitForExit();
+				Launch(endpoint.Value);
+			}
 			Phone = new Phone();
 		}
 
@@ -82,24 +92,39 @@ namespace ElnoRex.Tests.Droid
 			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
 			var url = "http://127.0.0.1:" + port;
+			AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+			{
+				backendProcess.Kill();
+				backendProcess.WaitForExit();
+				backendData.Delete(true);
+			};
+			Launch(url);
+			return url;
+		}
+
+		/// <summary>
+		/// Starts the backend stand-in at url and waits until it listens.
+		/// </summary>
+		static void Launch(string url)
+		{
 			var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+			start.Environment["ELNOREX_API_DATA_DIR"] = backendData.FullName;
 			start.ArgumentList.Add(FindBackend());
 			start.ArgumentList.Add("--urls");
 			start.ArgumentList.Add(url);
-			var backend = Process.Start(start);
-			backend.OutputDataReceived += (s, e) => { };
-			backend.ErrorDataReceived += (s, e) => { };
-			backend.BeginOutputReadLine();
-			backend.BeginErrorReadLine();
-			AppDomain.CurrentDomain.ProcessExit += (s, e) => backend.Kill();
+			backendProcess = Process.Start(start);
+			backendProcess.OutputDataReceived += (s, e) => { };
+			backendProcess.ErrorDataReceived += (s, e) => { };
+			backendProcess.BeginOutputReadLine();
+			backendProcess.BeginErrorReadLine();
 			for (var tries = 0; ; tries++)
 			{
 				try
 				{
-					using (new TcpClient("127.0.0.1", port))
-						return url;
+					using (new TcpClient("127.0.0.1", new Uri(url).Port))
+						return;
 				}
-				catch (SocketException) when (tries < 200 && !backend.HasExited)
+				catch (SocketException) when (tries < 200 && !backendProcess.HasExited)
 				{
 					Thread.Sleep(100);
 				}

@@ -21,7 +21,7 @@ namespace ElnoRex.Tests.Jobs
 				app.Phone.WaitFor("-- " + AppResources.UserSavedTitle + " --\n" + AppResources.UserSavedMessage);
 				app.Phone.Answer(AppResources.OK);
 
-				app.Restart();
+				app.Restart(backend: true);
 				app.Phone.WaitFor("== " + AppResources.EventPageTitle + " ==");
 				Steps.Open(app, AppResources.AccountMenuItemLabel);
 				app.Phone.WaitFor("{" + AppResources.FirstNameEntryPlaceHolder + ": Ada}\n{" + AppResources.LastNameEntryPlaceHolder + ": Byron}");
