@@ -27,8 +27,9 @@ namespace ElnoRex.Tests.Droid
 	/// The backend stand-in (stubs/ElnoRexApi, built beside the tests) runs once per test run on a
 	/// free 127.0.0.1 port with a fresh ELNOREX_API_DATA_DIR and keeps its state for the whole run,
 	/// so each test signs up its own users. Each RunningApp has fresh ANDROID_DATA_DIR and
-	/// COGNITO_DATA_DIR folders, deleted on Dispose. Phone (stubs/Device) documents the screen's text and the touches; every call waits
-	/// for the app's main thread, and WaitFor polls until the app's asynchronous work shows.
+	/// COGNITO_DATA_DIR folders, deleted on Dispose. Phone (stubs/Device) documents the screen's
+	/// text and the touches; every call waits for the app's main thread, and WaitFor polls until
+	/// the app's asynchronous work shows.
 	/// Tests that start the app share process-wide state: mark their class
 	/// [Collection(RunningApp.Collection)] so they run one after another.
 	/// </summary>
