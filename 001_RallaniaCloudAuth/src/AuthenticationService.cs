@@ -53,16 +53,16 @@ namespace Rallania.Cloud.Auth
 			
 			string deviceId;
 			//try to restore device Id
-			if (!credentialStorage.RetrieveCurrentDeviceId(out deviceId))
+			if (credentialStorage == null || !credentialStorage.RetrieveCurrentDeviceId(out deviceId))
 			{
 				//create a new device Id and store it
 				deviceId = Guid.NewGuid().ToString();
 				// Stored only when none was found, so the first run fixes the device id for later
-				// runs.
-				credentialStorage.StoreCurrentDeviceId(deviceId);
+				// runs. Without a store nothing is kept, and each instance has an id of its own.
+				credentialStorage?.StoreCurrentDeviceId(deviceId);
 			}
-			// The id is persisted, so the header stays the same across runs. Example: "os=iOS;
-			// id=" followed by a GUID.
+			// With a store the id is persisted, so the header stays the same across runs. Example:
+			// "os=iOS; id=" followed by a GUID.
 			_deviceHeader = $"os={os}; id={deviceId}";
 
             _credentials = new CloudCredentials(_identityPoolId, _region)
@@ -133,9 +133,14 @@ namespace Rallania.Cloud.Auth
 				username = string.Format(CultureInfo.InvariantCulture, "{0}:{1:#}", cleanEmail.Replace('@',':'), DateTime.UtcNow.Subtract(DateTime.MinValue.AddYears(1969)).TotalMilliseconds);
 			}
 
-			// Sign-up adds no login to _credentials. Federated credentials carry a user login only
-			// after LoginAsync or RestoreLoginAsync.
 			CurrentUser = await _userPool.SignUpAsync(username, password, signupAttributes, null);
+			// A fresh instance with no login, so the previous user's login is not kept. Federated
+			// credentials carry a user login only after LoginAsync or RestoreLoginAsync.
+			_credentials = new CloudCredentials(_identityPoolId, _region)
+			{
+				CredentialStore = _credentialStorage,
+			};
+			_credentials.Clear();
 			return CurrentUser;
 		}
 

@@ -11,8 +11,8 @@ namespace Rallania.Cloud.Auth
 {
 	/// <summary>
 	/// Federated AWS credentials from the Cognito identity pool, for a guest or for the logins
-	/// added. The identity id is kept in <see cref="CredentialStore"/>; the temporary keys only in
-	/// memory, until five minutes before they expire.
+	/// added. The identity id is kept in <see cref="CredentialStore"/>, when there is one; the
+	/// temporary keys only in memory, until five minutes before they expire.
 	/// </summary>
 	public class CloudCredentials
 	{
@@ -37,7 +37,7 @@ namespace Rallania.Cloud.Auth
 		{
 			_logins.Clear();
 			_credentials = null;
-			CredentialStore.ClearIdentityId(_identityPoolId);
+			CredentialStore?.ClearIdentityId(_identityPoolId);
 		}
 
 		public void AddLogin(string providerName, string token)
@@ -54,7 +54,7 @@ namespace Rallania.Cloud.Auth
 			}
 
 			string identityId;
-			if (!CredentialStore.RetrieveIdentityId(_identityPoolId, out identityId))
+			if (CredentialStore == null || !CredentialStore.RetrieveIdentityId(_identityPoolId, out identityId))
 			{
 				var idResponse = await _client.GetIdAsync(new GetIdRequest
 				{
@@ -62,7 +62,7 @@ namespace Rallania.Cloud.Auth
 					Logins = new Dictionary<string, string>(_logins),
 				});
 				identityId = idResponse.IdentityId;
-				CredentialStore.StoreIdentityId(_identityPoolId, identityId);
+				CredentialStore?.StoreIdentityId(_identityPoolId, identityId);
 			}
 
 			var response = await _client.GetCredentialsForIdentityAsync(new GetCredentialsForIdentityRequest

@@ -42,10 +42,15 @@ namespace ElnoRex.Tests.Cloud
 			}
 		}
 
-		// The app's values (ElnoRexEnvironment), which the stand-in's cognito-settings.json repeats.
 		protected AuthenticationService NewService()
 		{
-			return new AuthenticationService(new CloudConfiguration
+			return new AuthenticationService(Configuration(), _store);
+		}
+
+		// The app's values (ElnoRexEnvironment), which the stand-in's cognito-settings.json repeats.
+		protected static CloudConfiguration Configuration()
+		{
+			return new CloudConfiguration
 			{
 				Region = CloudRegion.USEast1,
 				IdentityPoolId = "YOUR_IDENTITY_POOL_ID",
@@ -53,7 +58,7 @@ namespace ElnoRex.Tests.Cloud
 				UserPoolClientId = "YOUR_USER_POOL_CLIENT_ID",
 				UserPoolClientSecret = "YOUR_USER_POOL_CLIENT_SECRET",
 				DeviceOS = "android",
-			}, _store);
+			};
 		}
 
 		protected static string NewEmail()

@@ -154,6 +154,9 @@ namespace Rallania.Cloud.Auth.Providers.RallaniaCloud
 
         public async Task<RallaniaCloudUserSession> LoginAsync(string username, string password){
             try {
+                // The name given is the one logged in; setting it also recomputes the secret hash.
+                Username = username;
+
                 // The helper holds the SRP secret and its public value A, so the same instance
                 // must be used for the initiate request and for answering the challenge.
                 AuthenticationHelper helper = new AuthenticationHelper(_userPoolId);
@@ -406,8 +409,9 @@ namespace Rallania.Cloud.Auth.Providers.RallaniaCloud
         {
             // Assign main session variables
             //
-            string idTokenPayload = result.IdToken.Split('.')[1];
-            // JWT segments are base64url without padding; pad to a multiple of 4 so
+            string idTokenPayload = result.IdToken.Split('.')[1].Replace('-', '+').Replace('_', '/');
+            // JWT segments are base64url without padding: '-' and '_' are mapped back to base64's
+            // '+' and '/' above, and the text is padded to a multiple of 4 so
             // Convert.FromBase64String accepts the length. Example: a 22-character payload has
             // mod4 = 2, so "==" is appended.
             int mod4 = idTokenPayload.Length % 4;

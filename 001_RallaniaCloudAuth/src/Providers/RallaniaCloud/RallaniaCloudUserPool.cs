@@ -14,7 +14,8 @@ namespace Rallania.Cloud.Auth.Providers.RallaniaCloud
     /// <summary>
     /// The user pool as AuthenticationService sees it: creates the <see cref="RallaniaCloudUser"/>s,
     /// turns the pool's errors that reach it into the Rallania exceptions, and keeps the logged-in
-    /// user's session in the credential store, so it survives a restart until Logout.
+    /// user's session in the credential store, so it survives a restart until Logout; with no store,
+    /// nothing is kept.
     /// </summary>
     internal class RallaniaCloudUserPool
     {
@@ -111,19 +112,20 @@ namespace Rallania.Cloud.Auth.Providers.RallaniaCloud
 
             CurrentUser = user;
             // Username is the pool's own name for the user by now, also when the e-mail was typed.
-            _credentialStore.StoreUserSession(_userPoolId, user.Username, user.Session);
+            _credentialStore?.StoreUserSession(_userPoolId, user.Username, user.Session);
             return user;
         }
 
         /// <summary>
-        /// The user of the session kept in the store; InvalidUserException when none is kept.
+        /// The user of the session kept in the store; InvalidUserException when none is kept or
+        /// there is no store.
         /// The session is refreshed by the next <see cref="RefreshSessionIfNeededAsync"/>.
         /// </summary>
         public Task<RallaniaCloudUser> RestoreLoginAsync()
         {
             string username;
             RallaniaCloudUserSession session;
-            if (!_credentialStore.RetrieveUserSession(_userPoolId, out username, out session)) {
+            if (_credentialStore == null || !_credentialStore.RetrieveUserSession(_userPoolId, out username, out session)) {
                 throw new InvalidUserException();
             }
 
@@ -141,7 +143,7 @@ namespace Rallania.Cloud.Auth.Providers.RallaniaCloud
             try {
                 bool refreshed = await user.RefreshSessionIfNeededAsync();
                 if (refreshed) {
-                    _credentialStore.StoreUserSession(_userPoolId, user.Username, user.Session);
+                    _credentialStore?.StoreUserSession(_userPoolId, user.Username, user.Session);
                 }
                 return refreshed;
             }
@@ -217,7 +219,7 @@ namespace Rallania.Cloud.Auth.Providers.RallaniaCloud
         private void forget()
         {
             CurrentUser = null;
-            _credentialStore.ClearUserSession(_userPoolId);
+            _credentialStore?.ClearUserSession(_userPoolId);
         }
 
         private RallaniaCloudUser newUser(string username)

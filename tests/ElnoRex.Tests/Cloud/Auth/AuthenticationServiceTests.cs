@@ -92,6 +92,20 @@ namespace ElnoRex.Tests.Cloud.Auth
 			await Assert.ThrowsAsync<UnconfirmedUserException>(() => NewService().LoginAsync(service.CurrentUser.Username, Password));
 		}
 
+		[Fact]
+		public async Task LogIn_TakesAnIdTokenWithBase64UrlCharacters()
+		{
+			var email = NewEmail();
+			var service = NewService();
+			await service.SignUpAsync(email, Password, null, new Dictionary<string, string> { { "firstName", "?????" } });
+			await service.ConfirmSignupAsync(Code("signup", email));
+
+			var user = await service.LoginAsync(email, Password);
+
+			Assert.Contains("_", StoredSession().IdToken.Split('.')[1]);
+			Assert.Equal(email, user.Email);
+		}
+
 		[Theory]
 		[InlineData("Wrong1234")]
 		[InlineData(null)]

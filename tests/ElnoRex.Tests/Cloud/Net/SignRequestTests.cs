@@ -90,6 +90,37 @@ namespace ElnoRex.Tests.Cloud.Net
         }
 
         [Fact]
+        public async Task Federated_AfterASignUpOverALoggedInUser_DropsThatUsersKeys()
+        {
+            await LogInAsync();
+            var before = Request(RequestSigningType.Federated);
+            await _service.SignRequestAsync(before);
+
+            await _service.SignUpAsync(NewEmail(), Password);
+            var after = Request(RequestSigningType.Federated);
+            await _service.SignRequestAsync(after);
+
+            Assert.False(after.Headers.ContainsKey("Rallania-Cloud-Token"));
+            Assert.NotEqual(before.Headers["x-amz-security-token"], after.Headers["x-amz-security-token"]);
+        }
+
+        [Fact]
+        public async Task WithoutACredentialStore_AUserLogsInAndSignsFederated()
+        {
+            var email = NewEmail();
+            var service = new AuthenticationService(Configuration());
+            await service.SignUpAsync(email, Password);
+            await service.ConfirmSignupAsync(Code("signup", email));
+            await service.LoginAsync(email, Password);
+            var request = Request(RequestSigningType.Federated);
+
+            await service.SignRequestAsync(request);
+
+            Assert.NotEmpty(request.Headers["Rallania-Cloud-Token"]);
+            Assert.NotEmpty(request.Headers["x-amz-security-token"]);
+        }
+
+        [Fact]
         public async Task Federated_ForAUser_SignsItsIdTokenWithTheUsersFederatedKeys()
         {
             var session = await LogInAsync();
