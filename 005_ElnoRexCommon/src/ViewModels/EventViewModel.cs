@@ -44,9 +44,10 @@ namespace ElnoRex.Common.ViewModels
         this,
         "Fetched",
         (oldPerformance, newPerformance) => {
-          // The handler reads EventModel without a null check, so a "Fetched" message arriving
-          // after the event was left would fail here.
-          if (!EventModel.ReplacePerformance(oldPerformance, newPerformance) &&
+          // A "Fetched" message arriving after the event was left finds no EventModel and is
+          // dropped.
+          if (EventModel != null &&
+              !EventModel.ReplacePerformance(oldPerformance, newPerformance) &&
               RefreshEventCommand.CanExecute(null))
           {
             RefreshEventCommand.Execute(null);

@@ -171,6 +171,8 @@ namespace ElnoRex.Common.ViewModels
 										((Command)SignUpCommand).ChangeCanExecute(); 
 										((Command)RequestPasswordResetCommand).ChangeCanExecute(); 
 										((Command)SaveProfileCommand).ChangeCanExecute();
+										((Command)ConfirmResetPasswordCommand).ChangeCanExecute();
+										((Command)ConfirmSignUpCommand).ChangeCanExecute();
 									});
 			}
 		}
@@ -313,9 +315,9 @@ namespace ElnoRex.Common.ViewModels
 			await LoadAsync(async (context, more, refresh) =>
 			{
 				ElnoRexService service = (Application.Current as App).Service;
-				// The username is lowercased before it goes to the service. This uses the current
-				// culture's ToLower.
-				var cleanUsername = Username.ToLower();
+				// The username is lowercased before it goes to the service, with the invariant
+				// culture's rules, as the service lowercases the e-mail at sign-up.
+				var cleanUsername = Username.ToLowerInvariant();
 				await service.LogInAsync(cleanUsername, Password);
 			},
 			LogInCommand);
@@ -428,7 +430,7 @@ namespace ElnoRex.Common.ViewModels
 			await LoadAsync(async (context, more, refresh) =>
 			{
 				ElnoRexService service = (Application.Current as App).Service;
-				var cleanUsername = Username.ToLower();
+				var cleanUsername = Username.ToLowerInvariant();
 				await service.RequestPasswordResetAsync(cleanUsername);
 			},
 			RequestPasswordResetCommand);
@@ -442,7 +444,7 @@ namespace ElnoRex.Common.ViewModels
 			await LoadAsync(async (context, more, refresh) =>
 			{
 				ElnoRexService service = (Application.Current as App).Service;
-				var cleanUsername = Username.ToLower();
+				var cleanUsername = Username.ToLowerInvariant();
 				await service.ConfirmPasswordResetAsync(cleanUsername, Password, VerificationCode);
 
 				// These fields are cleared only when the reset call returns. If it throws, the

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using ElnoRex.Common.Resx;
 using ElnoRex.Tests.Droid;
@@ -84,6 +85,27 @@ namespace ElnoRex.Tests.Jobs
 				Assert.StartsWith("== " + AppResources.AccountPageTitle + " ==", shown);
 				Assert.Contains(Field(AppResources.UsernameEntryPlaceHolder, email), shown);
 				Assert.Contains(Field(AppResources.LastNameEntryPlaceHolder, "Lovelace"), shown);
+			}
+		}
+
+		[Fact]
+		public void Log_in_on_a_Turkish_phone_takes_an_upper_case_I_in_the_email()
+		{
+			var culture = CultureInfo.DefaultThreadCurrentCulture;
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("tr-TR");
+			try
+			{
+				using (var app = new RunningApp())
+				{
+					var email = "i" + Steps.NewEmail();
+					Steps.SignUp(app, email);
+					Steps.LogOut(app);
+					Steps.LogIn(app, "I" + email.Substring(1));
+				}
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = culture;
 			}
 		}
 

@@ -33,6 +33,23 @@ namespace ElnoRex.Tests.Jobs
 		}
 
 		[Fact]
+		public void The_reset_form_takes_the_email_typed_last()
+		{
+			using (var app = new RunningApp())
+			{
+				var email = Steps.NewEmail();
+				Steps.SignUp(app, email);
+				Steps.LogOut(app);
+				RequestReset(app, email);
+				app.Phone.Type(AppResources.UsernameEntryPlaceHolder, "");
+				TypeNewPassword(app, AppResources.VerificationCodeEntryPlaceHolder, Steps.Code(app, email, "reset"));
+				app.Phone.Type(AppResources.UsernameEntryPlaceHolder, email);
+				app.Phone.Tap(AppResources.PasswordResetButtonText);
+				app.Phone.WaitFor("== " + AppResources.LogInPageTitle + " ==");
+			}
+		}
+
+		[Fact]
 		public void Change_password_makes_the_new_password_the_one_that_logs_in()
 		{
 			using (var app = new RunningApp())
