@@ -24,8 +24,7 @@ namespace Rallania.Cloud.Auth
 			using (var editor = _preferences.Edit())
 			{
 				editor.PutString(key, value);
-				editor.Commit();
-				return true;
+				return editor.Commit();
 			}
 		}
 
@@ -55,8 +54,7 @@ namespace Rallania.Cloud.Auth
 			using (var editor = _preferences.Edit())
 			{
 				editor.Remove(key);
-				editor.Commit();
-				return true;
+				return editor.Commit();
 			}
 		}
 
