@@ -222,7 +222,7 @@ namespace ElnoRex.Common.Service
 				this._refreshUserTCS = tcs = new TaskCompletionSource<UserModel>();
 				try
 				{
-					var isSignedIn = await this.RestoreLoginAsync();
+					await this.RestoreLoginAsync();
 					// Load user model if already signed in
 					if (this._authenticationService.CurrentUser != null)
 					{
@@ -329,9 +329,7 @@ namespace ElnoRex.Common.Service
 
 			// The configuration is returned as a loose dictionary, so callers must read the bonus
 			// vote levels by key.
-			var result = response.Data;
-
-			return result;
+			return response.Data;
 		}
 
 		/// <summary>
@@ -374,8 +372,7 @@ namespace ElnoRex.Common.Service
 		/// <param name="password">Password.</param>
 		public async Task<ICloudUser> SignUpAsync(string username, string password)
 		{
-			var result = await this._authenticationService.SignUpAsync(username, password);
-			return result;
+			return await this._authenticationService.SignUpAsync(username, password);
 		}
 
 		/// <summary>
@@ -430,7 +427,7 @@ namespace ElnoRex.Common.Service
 		/// <returns>The reset password async.</returns>
 		/// <param name="oldPassword">Password.</param>
 		/// <param name="newPassword">Verification code.</param>
-		public Task ChangePasswordResetAsync(string oldPassword, string newPassword)
+		public Task ChangePasswordAsync(string oldPassword, string newPassword)
 		{
 			return this._authenticationService.ChangePasswordAsync(oldPassword, newPassword);
 		}
@@ -468,9 +465,7 @@ namespace ElnoRex.Common.Service
 			// changed event id and fetches details for the new event.
 			this.CurrentEventModel = response.Data;
 
-			var result = this.CurrentEventModel;
-
-			return result;
+			return this.CurrentEventModel;
 		}
 
 		/// <summary>
@@ -508,7 +503,7 @@ namespace ElnoRex.Common.Service
 			};
 			await request.ConsumeDataAsync(data);
 
-			var response = await this._cloudHttpClient.ExecuteRequestAsync<CloudHttpClientJsonResponse<VoteModel>>(request);
+			await this._cloudHttpClient.ExecuteRequestAsync<CloudHttpClientJsonResponse<VoteModel>>(request);
 		}
 
 		/// <summary>

@@ -464,7 +464,7 @@ namespace ElnoRex.Common.ViewModels
 			await LoadAsync(async (context, more, refresh) =>
 			{
 				ElnoRexService service = (Application.Current as App).Service;
-				await service.ChangePasswordResetAsync(OldPassword, Password);
+				await service.ChangePasswordAsync(OldPassword, Password);
 
 				// As with the reset, the fields are cleared only after the service call succeeds.
 				OldPassword = string.Empty;
