@@ -104,7 +104,7 @@ namespace ElnoRex.Common
             var app = Current as App;
             var service = app.Service;
             bool shouldLogOut = false;
-            string resourceName = null;
+            string message = null;
 
             var productException = exception as ProductException;
             // Only non-purchase errors can force a logout; the service decides that, together with
@@ -117,32 +117,32 @@ namespace ElnoRex.Common
                 if (name != null)
                 {
                     // An unknown key is shown as is rather than as an empty alert.
-                    resourceName = AppResources.ResourceManager.GetString(name, AppResources.Culture) ?? name;
+                    message = AppResources.ResourceManager.GetString(name, AppResources.Culture) ?? name;
                 }
                 else
                 {
-                    resourceName = AppResources.general_unknown;
+                    message = AppResources.general_unknown;
                 }
             }
             else
             {
                 if (productException.Reason == ProductException.ProductExceptionReason.Message)
                 {
-                    resourceName = productException.Message;
+                    message = productException.Message;
                 }
 
                 // Also reached when a Message-reason exception has a null Message, so the reason
                 // key is used instead.
-                if (resourceName == null)
+                if (message == null)
                 {
                     // Builds a per-platform key such as "ProductExceptionReason:android:<Reason>";
                     // when no resource has that key, the key itself is shown.
                     var name = "ProductExceptionReason:" + Device.OnPlatform("ios", "android", "winphone") + ":" + productException.Reason;
-                    resourceName = AppResources.ResourceManager.GetString(name, AppResources.Culture) ?? name;
+                    message = AppResources.ResourceManager.GetString(name, AppResources.Culture) ?? name;
                 }
             }
 
-            await page.DisplayAlert(AppResources.AlertErrorTitle, resourceName, AppResources.OK);
+            await page.DisplayAlert(AppResources.AlertErrorTitle, message, AppResources.OK);
 
             if (shouldLogOut)
             {

@@ -294,12 +294,12 @@ namespace ElnoRex.Common.Models
 
         public override IList<string> GetCollectionRequestPathParameters ()
         {
-            var resourceRequestPathParameters = new List<string>();
+            var collectionRequestPathParameters = new List<string>();
 
             // "me" stands for the signed-in user in paths.
-            resourceRequestPathParameters.Add("me");
+            collectionRequestPathParameters.Add("me");
 
-            return resourceRequestPathParameters;
+            return collectionRequestPathParameters;
         }
 
         public override string ResourceRequestPath

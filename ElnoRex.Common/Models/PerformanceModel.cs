@@ -179,13 +179,13 @@ namespace ElnoRex.Common.Models
 
         public override IList<string> GetCollectionRequestPathParameters ()
         {
-            var resourceRequestPathParameters = new List<string>();
+            var collectionRequestPathParameters = new List<string>();
 
             // Performances are always listed through the current user's path.
-            resourceRequestPathParameters.Add("me");
-            resourceRequestPathParameters.Add(this.EventId);
+            collectionRequestPathParameters.Add("me");
+            collectionRequestPathParameters.Add(this.EventId);
 
-            return resourceRequestPathParameters;
+            return collectionRequestPathParameters;
         }
 
         public override string ResourceRequestPath

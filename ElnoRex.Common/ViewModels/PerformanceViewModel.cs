@@ -138,7 +138,7 @@ namespace ElnoRex.Common.ViewModels
 			get { return !String.IsNullOrEmpty(Description); }
 		}
 
-		public const string DescriptionSourcePropertyName = "Description";
+		public const string DescriptionPropertyName = "Description";
 
 		public string Description
 		{
@@ -188,7 +188,7 @@ namespace ElnoRex.Common.ViewModels
 			// These getters read Performance rather than raising their own notifications, so they
 			// are re-raised after every change of performance.
 			OnPropertyChanged(BannerSourcePropertyName);
-			OnPropertyChanged(DescriptionSourcePropertyName);
+			OnPropertyChanged(DescriptionPropertyName);
 			OnPropertyChanged(HasCustomBannerPropertyName);
 			OnPropertyChanged(HasDescriptionPropertyName);
 			OnPropertyChanged(HasWebsitePropertyName);

@@ -23,7 +23,7 @@ namespace ElnoRex.Common.ViewModels
 
 		public async Task LoadAvailableProductsAsync()
 		{
-			await LoadAsync (async (o, d1, d2) => {
+			await LoadAsync (async (context, more, refresh) => {
 				await LoadAvailableProductsAsync(new List<string> {
 					"com.garronia.elnorex.votes.1",
 					"com.garronia.elnorex.votes.5",
@@ -55,7 +55,7 @@ namespace ElnoRex.Common.ViewModels
 
 		public new async Task PurchaseProductAsync(Rallania.Purchases.Models.ProductModel productModel)
 		{
-			await LoadAsync ( async (o,d1,d2) => {
+			await LoadAsync ( async (context, more, refresh) => {
 				await base.PurchaseProductAsync (productModel);
 				await LoadAvailableProductsAsync();
 			}, productModel);

@@ -132,11 +132,11 @@ namespace ElnoRex.Common.ViewModels
 		}
 
 		private bool _mustConfirmEmail;
-		public const string MustConfirEmailPropertyName = "MustConfirmEmail";
+		public const string MustConfirmEmailPropertyName = "MustConfirmEmail";
 		public bool MustConfirmEmail
 		{
 			get { return _mustConfirmEmail; }
-			set { SetProperty<bool>(ref _mustConfirmEmail, value, MustConfirEmailPropertyName); }
+			set { SetProperty<bool>(ref _mustConfirmEmail, value, MustConfirmEmailPropertyName); }
 		}
 
 		private bool _passwordResetRequired;
