@@ -73,7 +73,7 @@ namespace ElnoRex.Common.ViewModels
 				SetProperty<bool>(ref _isReady, value, IsReadyPropertyName,
 					(newValue) => {
 						UpdateTitle();
-						OnPropertyChanged("IsLoading");
+						OnPropertyChanged(IsLoadingPropertyName);
 						OnPropertyChanged(ActivityIndicatorBackgroundColorPropertyName);
 						OnPropertyChanged(ActivityIndicatorColorPropertyName);
 					});

@@ -25,7 +25,7 @@ namespace ElnoRex.Common.Views
 			// Page cache
 			pages = new Dictionary<DrawerItemViewModel.ItemKind, Page>();
 
-			Icon = (FileImageSource)AppStyle.DrawerIconSource;
+			Icon = AppStyle.DrawerIconSource;
 
 			BindingContext = viewModel;
 

@@ -94,7 +94,7 @@ namespace ElnoRex.Common.Views
 
 		protected override void OnDisappearing()
 		{
-			(this.joinCodeEntry as Entry).Unfocus();
+			this.joinCodeEntry.Unfocus();
 
 			base.OnDisappearing();
 		}
@@ -122,7 +122,7 @@ namespace ElnoRex.Common.Views
 		/// </summary>
 		private void LoadStarted(object sender, LoadStartedEventArgs args)
 		{
-			(this.joinCodeEntry as Entry).Unfocus();
+			this.joinCodeEntry.Unfocus();
 		}
 
 		private async void LoadFinished(object sender, LoadFinishedEventArgs args)

@@ -241,7 +241,7 @@ namespace ElnoRex.Common.Views
 
                 // Status 412 is the only failure treated as too few coins. Any other failure,
                 // including one not of this exception type, falls through to App.HandleException.
-                if (exception != null && (int)exception.StatusCode == 412)
+                if (exception != null && exception.StatusCode == System.Net.HttpStatusCode.PreconditionFailed)
                 {
                     var navigateToProducts =
                         await
