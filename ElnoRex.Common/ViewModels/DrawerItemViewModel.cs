@@ -37,10 +37,6 @@ namespace ElnoRex.Common.ViewModels
             }
         }
 
-        /// <summary>
-        /// Declaration order differs from the drawer's list order, so indexes into the list do not
-        /// follow this enum.
-        /// </summary>
         public enum ItemKind
         {
             Event, Balance, User, About
